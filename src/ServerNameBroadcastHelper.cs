@@ -48,7 +48,7 @@ namespace SollaRia
 
 			_logger.LogMessage("Start resolving server broadcasts");
 			while (serverName == null && timer.Elapsed < timeSpan && !exitProgram)
-				foreach (var broadcastServerName in _broadcastServerNames)
+				foreach (var broadcastServerName in _broadcastServerNames.Except(ignoredServers))
 				{
 					timer.Stop();
 					var userInputResult = GetUserValidationForServerName(broadcastServerName, ignoredServers);

@@ -21,7 +21,7 @@ namespace SollaRia.Tests
 		private static string GetServerName(string broadcastName, Action answers)
 		{
 			var answered = Task.Run(answers);
-			Task.Run(() =>
+			var broadcasting = Task.Run(() =>
 			{
 				using var client = new UdpClient();
 				var data = Encoding.UTF8.GetBytes($"Pelnero|Server|6600|{broadcastName}");
@@ -32,7 +32,7 @@ namespace SollaRia.Tests
 				}
 			});
 			var serverName = new ServerNameBroadcastHelper(TestProgram.Logger).GetServerName(2);
-			answered.Wait();
+			Task.WaitAll(answered, broadcasting);
 			return serverName;
 		}
 

@@ -14,6 +14,9 @@ namespace SollaRia.Tests
 	{
 		public static readonly Logger Logger = new Logger();
 
+		// Each search leaves two pool threads blocked, as the program does once: its receiver and its pacifier.
+		static TestProgram() => ThreadPool.SetMinThreads(64, 64);
+
 		private static readonly HashSet<Form> Answered = new HashSet<Form>();
 
 		public static void Answer<T>(Action<T> answer, Func<T, bool> which = null) where T : Form

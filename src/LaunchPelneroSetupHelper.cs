@@ -69,7 +69,7 @@ namespace SollaRia
 			var goodInstalls = new List<string>();
 			foreach (var versionFolder in new DirectoryInfo(installsRootDirectory)
 				.EnumerateFiles("Pelnero Startup.msi", SearchOption.AllDirectories)
-				.Select(d => d.Directory?.Name).ToList().Where(directory => IsPelneroInstallDirectoryValid(Path.Combine(installsRootDirectory, directory))))
+				.Select(d => d.Directory?.FullName).ToList().Where(directory => IsPelneroInstallDirectoryValid(Path.Combine(installsRootDirectory, directory))))
 			{
 				goodInstalls.Add(versionFolder);
 				_logger.LogMessage($"[{versionFolder}] is a valid full install, adding to list");

@@ -134,7 +134,7 @@ namespace SollaRia
 
 		private static bool MachineIsAvailableOnNetwork(string fullSharePath)
 		{
-			var pingSender = new Ping();
+			using var pingSender = new Ping();
 			try
 			{
 				var hostName = new Uri(fullSharePath).Host;

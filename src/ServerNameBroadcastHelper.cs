@@ -161,7 +161,7 @@ namespace SollaRia
 		{
 			try
 			{
-				var process = new Process
+				using var process = new Process
 				{
 					StartInfo = new ProcessStartInfo
 					{

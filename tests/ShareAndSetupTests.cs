@@ -73,7 +73,7 @@ namespace SollaRia.Tests
 			var oldInstall = AddInstall(share, "old", "1.2.0.0");
 			Assert.Equal(oldInstall, helper.GetPelneroInstallDirectory(share));
 
-			var newInstall = AddInstall(share, "new", "2.0.0.0");
+			var newInstall = AddInstall(share, Path.Combine("2.0", "new"), "2.0.0.0");
 			Assert.Equal(newInstall, helper.GetPelneroInstallDirectory(share));
 
 			WriteDtxDataInf(share, "9.9");

@@ -69,7 +69,7 @@ namespace SollaRia
 			var goodInstalls = new List<string>();
 			foreach (var versionFolder in new DirectoryInfo(installsRootDirectory)
 				.EnumerateFiles("Pelnero Startup.msi", SearchOption.AllDirectories)
-				.Select(d => d.Directory?.FullName).ToList().Where(directory => IsPelneroInstallDirectoryValid(Path.Combine(installsRootDirectory, directory))))
+				.Select(d => d.Directory?.FullName).Where(directory => IsPelneroInstallDirectoryValid(Path.Combine(installsRootDirectory, directory))))
 			{
 				goodInstalls.Add(versionFolder);
 				_logger.LogMessage($"[{versionFolder}] is a valid full install, adding to list");
@@ -104,7 +104,7 @@ namespace SollaRia
 		{
 			try
 			{
-				var dtxDataInfFile = Path.Combine(new[] { fullSharePath, "PelneroSQL", "DtxData.inf" });
+				var dtxDataInfFile = Path.Combine(fullSharePath, "PelneroSQL", "DtxData.inf");
 				var fileLines = File.ReadAllLines(dtxDataInfFile);
 				foreach (var line in fileLines)
 					if (line.StartsWith("Release_Version"))

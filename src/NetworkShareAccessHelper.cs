@@ -229,7 +229,7 @@ namespace SollaRia
 		private IEnumerable<DriveInfo> FindAllMappedDrives()
 		{
 			var drives = Array.FindAll(DriveInfo.GetDrives(), drive => drive.DriveType == DriveType.Network && drive.IsReady);
-			var driveNames = drives.Aggregate(string.Empty, (current, databaseDrive) => current + $"[{databaseDrive.Name}]");
+			var driveNames = drives.Aggregate(string.Empty, (current, networkDrive) => current + $"[{networkDrive.Name}]");
 			_logger.LogMessage($"Network Drives Found: {driveNames}");
 			return drives;
 		}

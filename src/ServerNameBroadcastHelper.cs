@@ -38,12 +38,12 @@ namespace SollaRia
 			var exitProgram = false;
 			var ignoredServers = new HashSet<string>();
 			
-			var broadCastThread = new Task(GetBroadcastNames);
+			var broadcastTask = new Task(GetBroadcastNames);
 			var pacifierTask = new Task(() => PacifierDialogController.Open("Searching for Pelnero servers..."));
 
 			pacifierTask.Start();
 			AddFirewallRule();
-			broadCastThread.Start();
+			broadcastTask.Start();
 			timer.Start();
 
 			_logger.LogMessage("Start resolving server broadcasts");
